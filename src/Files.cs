@@ -25,6 +25,7 @@ namespace BatteryCareAux
 
             try
             {
+                Directory.CreateDirectory(pathUserFolder);
                 if (!File.Exists(NOMEFICHEIRO_PATH))
                 {
                     sw = File.CreateText(NOMEFICHEIRO_PATH);
