@@ -210,10 +210,12 @@ namespace BatteryCareAux
             int retorno = -1;
             try
             {
-                StreamReader f = File.OpenText(Application.StartupPath + "\\sizes.txt");
+                using (StreamReader f = File.OpenText(Application.StartupPath + "\\sizes.txt"))
+                {
 
-                retorno =Int32.Parse(f.ReadLine().Split('#')[1]);
-                f.Close();
+                    retorno =Int32.Parse(f.ReadLine().Split('#')[1]);
+                    f.Close();
+                }
 
             }
             catch (Exception e)
